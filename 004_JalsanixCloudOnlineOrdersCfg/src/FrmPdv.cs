@@ -46,8 +46,8 @@ namespace Jalsanix_Cloud_Online_Orders_Cfg
                 {
                     connstr = $"{connstr}Database={db}";
 
-                    await using Microsoft.Data.SqlClient.SqlConnection connection = new Microsoft.Data.SqlClient.SqlConnection(connstr);
-                    await using Microsoft.Data.SqlClient.SqlCommand command = new Microsoft.Data.SqlClient.SqlCommand(sql, connection);
+                    using Microsoft.Data.SqlClient.SqlConnection connection = new Microsoft.Data.SqlClient.SqlConnection(connstr);
+                    using Microsoft.Data.SqlClient.SqlCommand command = new Microsoft.Data.SqlClient.SqlCommand(sql, connection);
 
                     command.CommandType = CommandType.Text;
                     using Microsoft.Data.SqlClient.SqlDataAdapter sda = new Microsoft.Data.SqlClient.SqlDataAdapter(command);
@@ -79,8 +79,8 @@ namespace Jalsanix_Cloud_Online_Orders_Cfg
                 {
                     connstr = $"{connstr}Database={db}";
 
-                    await using Microsoft.Data.SqlClient.SqlConnection connection = new Microsoft.Data.SqlClient.SqlConnection(connstr);
-                    await using Microsoft.Data.SqlClient.SqlCommand command = new Microsoft.Data.SqlClient.SqlCommand(sql, connection);
+                    using Microsoft.Data.SqlClient.SqlConnection connection = new Microsoft.Data.SqlClient.SqlConnection(connstr);
+                    using Microsoft.Data.SqlClient.SqlCommand command = new Microsoft.Data.SqlClient.SqlCommand(sql, connection);
 
                     command.CommandType = CommandType.Text;
                     using Microsoft.Data.SqlClient.SqlDataAdapter sda = new Microsoft.Data.SqlClient.SqlDataAdapter(command);
@@ -112,8 +112,8 @@ namespace Jalsanix_Cloud_Online_Orders_Cfg
                 {
                     connstr = $"{connstr}Database={db}";
 
-                    await using Microsoft.Data.SqlClient.SqlConnection connection = new Microsoft.Data.SqlClient.SqlConnection(connstr);
-                    await using Microsoft.Data.SqlClient.SqlCommand command = new Microsoft.Data.SqlClient.SqlCommand(sql, connection);
+                    using Microsoft.Data.SqlClient.SqlConnection connection = new Microsoft.Data.SqlClient.SqlConnection(connstr);
+                    using Microsoft.Data.SqlClient.SqlCommand command = new Microsoft.Data.SqlClient.SqlCommand(sql, connection);
 
                     command.CommandType = CommandType.Text;
                     using Microsoft.Data.SqlClient.SqlDataAdapter sda = new Microsoft.Data.SqlClient.SqlDataAdapter(command);
