@@ -105,7 +105,7 @@ public partial class FrmMain : Form
             // 
             TxbUrl.Location = new Point( 80, 12 );
             TxbUrl.Size = new Size( 250, 20 );
-            TxbUrl.Text = "http://127.0.0.1:5000/";
+            TxbUrl.Text = "http://127.0.0.1:5080/";
             TxbKey.Location = new Point( 400, 12 );
             TxbKey.Size = new Size( 228, 20 );
             TxbOrder.Location = new Point( 80, 40 );

@@ -117,14 +117,15 @@ public class FrmMainTests : IClassFixture<ApiAndForm>
     [Fact]
     public void AnOrderOfTwoLinesSentFromTheFormIsStoredAndItsFolioShows()
     {
-        var order = NewOrder();
-        var reply = SendOrder(order, "1002");
+        var reply = SendOrder(NewOrder(), "1002");
         var folio = JsonConvert.DeserializeObject<OrdenarResponse>(SubsVars.mStrJsonResponse).Folio;
         Assert.StartsWith("Status: 200", reply);
         Assert.False(string.IsNullOrEmpty(folio));
         Assert.Contains("Folio: " + folio, reply);
-        Assert.Contains(order, ShowTxb(() => Form.BtnLocalOrders));
     }
+
+    // The API keeps a GET's reply in its output cache for 30 s, so only this test reads the local
+    // orders: it finds there the order it sent.
 
     [Fact]
     public void FrmTxbShowsTheRequestTheReplyThePlusTheKeyTheEmployeesAndTheLocalOrders()
