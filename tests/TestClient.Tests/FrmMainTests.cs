@@ -126,7 +126,6 @@ public class FrmMainTests : IClassFixture<ApiAndForm>
 
     // The API keeps a GET's reply in its output cache for 30 s, so only this test reads the local
     // orders: it finds there the order it sent.
-
     [Fact]
     public void FrmTxbShowsTheRequestTheReplyThePlusTheKeyTheEmployeesAndTheLocalOrders()
     {
