@@ -174,6 +174,20 @@ public class OrdenarNota
 }
 
 /// <summary>
+/// Client of an order; its Id is kept with the stored order.
+/// </summary>
+public class ClienteOrden
+{
+    private string _Id;
+
+    public string Id
+    {
+        get => _Id;
+        set => _Id = value;
+    }
+}
+
+/// <summary>
 /// Line item of an order; each may carry its own SubPlus list of sub-items with separate totals.
 /// </summary>
 public class PluOrden

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using VallaRix.Services;
 using Microsoft.Extensions.Logging;
-using LordaTec_GallaDex_Online_Orders_PublicVariables;
+using LordaTec_SiePdv_Online_Orders_PublicVariables;
 using VallaRix.Interfaces;
 using Microsoft.VisualBasic;
 
