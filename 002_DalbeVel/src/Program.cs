@@ -399,8 +399,6 @@ internal class Program
 
 
 
-        // Cache
-        app.UseOutputCache();
 
         // Health requests skip the HTTPS redirect so that plain HTTP probes, including the local
         // health URI filtered above, get a direct answer instead of a redirect.
@@ -629,6 +627,8 @@ internal class Program
             }
         });
 
+        app.UseWebSockets();
+
         // Only WebSocket requests to exactly "/ws" are accepted. A WebSocket request to any other
         // path gets a 400 with an empty body and also stops the pipeline. Plain HTTP requests pass
         // through unchanged.
@@ -653,6 +653,11 @@ internal class Program
                 await next();
             }
         });
+
+        // Cache
+        // After routing, so that each controller's [OutputCache] policy applies, and after the
+        // WebSocket check, so that open sockets are never held as requests to cache.
+        app.UseOutputCache();
 
         // Controllers run last, after maintenance mode and the WebSocket check have let the
         // request through.

@@ -3,8 +3,8 @@ using Microsoft.AspNetCore.OutputCaching;
 using DalbeVel.Attributes;
 using VallaRix.Interfaces;
 using VallaRix.Models;
-using SJalsanix_SiePdv_Online_Orders_PublicVariables;
-using SJalsanix_SiePdv_Online_Orders_PublicVariables.Interfaces;
+using LordaTec_SiePdv_Online_Orders_PublicVariables;
+using LordaTec_SiePdv_Online_Orders_PublicVariables.Interfaces;
 
 namespace DalbeVel.Controllers.v1;
 /// <summary>
