@@ -24,13 +24,15 @@ static class Program
 		var folder = Path.GetFullPath(args[1]);
 		Directory.CreateDirectory(folder);
 		Session.CreateDatabase(folder, "master");
+		var created = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 		foreach (var arg in args.Skip(2))
 		{
 			var (name, script) = arg.IndexOf('=') is var eq and > 0 ? (arg[..eq], arg[(eq + 1)..]) : (arg, "");
 			try
 			{
-				// A database that exists already keeps its data: its script ran when it was made.
-				if (!Session.CreateDatabase(folder, name) || script.Length == 0) continue;
+				// A database that existed before this start keeps its data: its scripts ran when it was made.
+				if (Session.CreateDatabase(folder, name)) created.Add(name);
+				if (!created.Contains(name) || script.Length == 0) continue;
 				using var s = new Session(folder);
 				s.Use(name);
 				foreach (var batch in Regex.Split(File.ReadAllText(script), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
