@@ -124,8 +124,7 @@ public class FrmMainTests : IClassFixture<ApiAndForm>
         Assert.Contains("Folio: " + folio, reply);
     }
 
-    // The API keeps a GET's reply in its output cache for 30 s, so only this test reads the local
-    // orders: it finds there the order it sent.
+    // Among the local orders it finds the order it sent.
     [Fact]
     public void FrmTxbShowsTheRequestTheReplyThePlusTheKeyTheEmployeesAndTheLocalOrders()
     {
