@@ -18,7 +18,6 @@ public static class CoreServices
     public static IServiceCollection ConfigureCoreServices(this IServiceCollection services)
     {
         services.AddHttpContextAccessor();
-        services.AddHttpClient();
         services.AddScoped(serviceProvider => serviceProvider.GetRequiredService<IHttpClientFactory>().CreateClient());
         services.AddOptions<StoreHoursOptions>().BindConfiguration(StoreHoursOptions.StoreHours);
         services.AddSingleton<PublicVariables>();
