@@ -238,6 +238,8 @@ sealed class Session(string folder) : IDisposable
 		c.Open();
 		raw.sqlite3_busy_timeout(c.Handle, 10000);
 		c.CreateFunction("FULLTEXTSERVICEPROPERTY", (string p) => 0L);
+		c.CreateFunction("STUFF", (string x, long start, long length, string insert) => x == null || start < 1 || start > x.Length ? null
+			: x.Remove((int)start - 1, (int)Math.Min(length, x.Length - start + 1)).Insert((int)start - 1, insert ?? ""));
 		c.CreateFunction("DB_NAME", () => Database);
 		_db?.Dispose();
 		_db = c;
@@ -332,6 +334,7 @@ sealed class Session(string folder) : IDisposable
 	{
 		int typeEnd = s + 2 < e && t[s + 2].Sym("(") ? t.FindIndex(s + 2, k => k.Sym(")")) + 1 : s + 2;
 		var type = Translate(t, s + 1, typeEnd);
+		if (t.GetRange(s + 1, typeEnd - s - 1).Any(k => k.Sym("-"))) throw new SqlError(102, "Incorrect syntax near '-'.");   // NVARCHAR(-1)
 		var rest = t.GetRange(typeEnd, e - typeEnd);
 		int id = rest.FindIndex(k => k.Is("IDENTITY")), pk;
 		if (id >= 0)
@@ -403,6 +406,20 @@ sealed class Session(string folder) : IDisposable
 				_ => null,
 			};
 			if (fn != null) { Emit(fn); i = Match(i + 1); continue; }
+			if (k.Sym("(") && i + 1 < e && t[i + 1].Is("SELECT") && t.FindIndex(i, Match(i) - i, x => x.Is("FOR")) is int f and > 0 && t[f + 1].Is("XML"))
+			{
+				// (SELECT x FROM … FOR XML PATH(''), TYPE).value(…): the rows' x joined into one string
+				int close = Match(i), from = i + 2;
+				for (int d = 0; d != 0 || !t[from].Is("FROM"); from++) d += t[from].Sym("(") ? 1 : t[from].Sym(")") ? -1 : 0;
+				Emit($"(SELECT group_concat({Translate(t, i + 2, from)}, '') {Translate(t, from, f)})");
+				i = close + 3 < e && t[close + 1].Sym(".") ? Match(close + 3) : close;
+				continue;
+			}
+			if (k.Sym("+") && (i > s && (t[i - 1].Kind == 's' || t[i - 1].Is("END")) || i + 1 < e && (t[i + 1].Kind == 's' || t[i + 1].Is("CASE"))))
+			{
+				Emit("||");   // + next to a string or a CASE joins strings
+				continue;
+			}
 			if (k.Kind == 'p' && k.Text.StartsWith("@@"))
 			{
 				Emit(k.Text.ToUpperInvariant() switch
@@ -502,7 +519,7 @@ sealed class Session(string folder) : IDisposable
 			var r = new Result { Names = new string[cols], Types = new SqlType[cols], Rows = rows, Count = rows.Count };
 			for (int c = 0; c < cols; c++)
 			{
-				r.Names[c] = raw.sqlite3_column_name(stmt, c).utf8_to_string();
+				r.Names[c] = raw.sqlite3_column_name(stmt, c).utf8_to_string() is { Length: <= 128 } name ? name : "";   // SQLite names an expression by its text
 				r.Types[c] = SqlType.FromDecl(raw.sqlite3_column_decltype(stmt, c).utf8_to_string()) ?? Infer(rows, c);
 				foreach (var row in rows) row[c] = Coerce(row[c], r.Types[c]);
 			}
