@@ -145,22 +145,26 @@ public class TableSynchronizer
                         WHEN DATA_TYPE = 'text' THEN 'varchar(max)'
                         WHEN DATA_TYPE = 'ntext' THEN 'nvarchar(max)'
                     END
-                WHEN DATA_TYPE = 'char' THEN
-                    -- Si el tipo es 'char', asignamos un tamaño por defecto
-                    'char(1)'  -- Cambia este valor por el tamaño que consideres apropiado
-                WHEN DATA_TYPE = 'varchar' THEN
-                    -- Si el tipo es 'varchar', tratamos el tamaño correctamente
-                    'varchar(' +
+                WHEN DATA_TYPE IN ('char', 'nchar', 'binary') THEN
+                    -- Los tipos de tamaño fijo conservan su tamaño
+                    DATA_TYPE + '(' + CAST(CHARACTER_MAXIMUM_LENGTH AS VARCHAR) + ')'
+                WHEN DATA_TYPE IN ('varchar', 'varbinary') THEN
+                    -- Si el tipo es 'varchar' o 'varbinary', tratamos el tamaño correctamente
+                    DATA_TYPE + '(' +
                     CASE
+                        WHEN CHARACTER_MAXIMUM_LENGTH = -1 THEN 'max'
                         WHEN CHARACTER_MAXIMUM_LENGTH IS NOT NULL THEN CAST(CHARACTER_MAXIMUM_LENGTH AS VARCHAR)
                         ELSE '255'  -- Si no tiene tamaño definido, asignamos un tamaño por defecto
                     END + ')'
                 WHEN DATA_TYPE = 'nvarchar' THEN
                     'nvarchar(' +
                     CASE
+                        WHEN CHARACTER_MAXIMUM_LENGTH = -1 THEN 'max'
                         WHEN CHARACTER_MAXIMUM_LENGTH IS NOT NULL THEN CAST(CHARACTER_MAXIMUM_LENGTH AS VARCHAR)
                         ELSE '255'  -- Si no tiene tamaño definido, asignamos un tamaño por defecto
                     END + ')'
+                WHEN DATA_TYPE IN ('decimal', 'numeric') THEN
+                    DATA_TYPE + '(' + CAST(NUMERIC_PRECISION AS VARCHAR) + ',' + CAST(NUMERIC_SCALE AS VARCHAR) + ')'
                 ELSE DATA_TYPE
             END +
             CASE
@@ -219,7 +223,7 @@ WHERE TABLE_NAME = @TableName;";
 
                 await using var sourceCommand = new SqlCommand(@"
             SELECT COLUMN_NAME, DATA_TYPE,
-                   IS_NULLABLE, CHARACTER_MAXIMUM_LENGTH
+                   IS_NULLABLE, CHARACTER_MAXIMUM_LENGTH, NUMERIC_PRECISION, NUMERIC_SCALE
             FROM INFORMATION_SCHEMA.COLUMNS
             WHERE TABLE_NAME = @TableName AND TABLE_SCHEMA = 'dbo'", sourceConnection);
                 {
@@ -287,9 +291,9 @@ WHERE TABLE_NAME = @TableName;";
 
 
     /// <summary>
-    /// This builds the ALTER TABLE column text, which differs from the create script. The name is
-    /// not bracketed, char is not forced to char(1), and length is copied as read. For example,
-    /// Name nvarchar length 50 nullable gives "Name nvarchar(50)".
+    /// This builds the ALTER TABLE column text, which differs from the create script: length is
+    /// copied as read, and text and ntext stay as they are. For example, Name nvarchar length 50
+    /// nullable gives "[Name] nvarchar(50)".
     /// </summary>
     private string GenerateColumnDefinition(SqlDataReader reader)
     {
@@ -297,16 +301,22 @@ WHERE TABLE_NAME = @TableName;";
         var dataType = reader["DATA_TYPE"].ToString();
         var isNullable = reader["IS_NULLABLE"].ToString();
         // A missing length comes back as DBNull, whose ToString is empty, so no size is appended.
-        // A length of -1 (the MAX types) is emitted as "(-1)".
+        // A length of -1 (the MAX types) is emitted as "(max)".
         var maxLength = reader["CHARACTER_MAXIMUM_LENGTH"]?.ToString();
 
         // Asegurarse de que el tipo no sea 'text' o 'ntext', si es así, no se debe especificar tamaño
-        var columnDefinition = $"{columnName} {dataType}";
+        var columnDefinition = $"[{columnName.Replace("]", "]]")}] {dataType}";
 
         // Si no es 'text' o 'ntext', y el tamaño está definido, agregar el tamaño
         if (!string.IsNullOrEmpty(maxLength) && !new[] { "text", "ntext" }.Contains(dataType))
         {
-            columnDefinition += $"({maxLength})";
+            columnDefinition += maxLength == "-1" ? "(max)" : $"({maxLength})";
+        }
+
+        // decimal y numeric conservan su precisión y escala
+        if (dataType is "decimal" or "numeric")
+        {
+            columnDefinition += $"({reader["NUMERIC_PRECISION"]},{reader["NUMERIC_SCALE"]})";
         }
 
         // Agregar 'NOT NULL' si no es nullable
@@ -437,24 +447,27 @@ WHERE TABLE_NAME = @TableName;";
         var dropProcQuery =
             "IF EXISTS (SELECT * FROM sys.objects WHERE type = 'P' AND name = @ProcName) BEGIN DECLARE @DropSql nvarchar(max) = N'DROP PROCEDURE ' + QUOTENAME(@ProcName); EXEC sp_executesql @DropSql; END;";
 
-        // Drop and create share one connection but no transaction, so if the definition fails to
-        // run after the drop, the destination is left with no copy of the procedure.
+        // Drop and create share one connection and one transaction, so if the definition fails to
+        // run after the drop, the drop is rolled back and the destination keeps its copy.
         await using var connection = new SqlConnection(destinationConnectionString);
         {
 
             await connection.OpenAsync();
+            await using var transaction = (SqlTransaction)await connection.BeginTransactionAsync();
 
-            await using (var command = new SqlCommand(dropProcQuery, connection))
+            await using (var command = new SqlCommand(dropProcQuery, connection, transaction))
             {
                 command.Parameters.AddWithValue("@ProcName", procName);
                 await command.ExecuteNonQueryAsync();
             }
 
             // Crear el procedimiento en la base de datos de destino
-            await using (var command = new SqlCommand(procedureDefinition, connection))
+            await using (var command = new SqlCommand(procedureDefinition, connection, transaction))
             {
                 await command.ExecuteNonQueryAsync();
             }
+
+            await transaction.CommitAsync();
 
             Console.WriteLine($"Procedimiento almacenado {procName} sincronizado en la base de datos de destino.");
         }

@@ -159,8 +159,14 @@ public class JobTests(ApiFixture api)
     public async Task TableSynchronizerAddsTheColumnsThatThePosTableHas()
     {
         using var scope = api.Factory.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<TableSynchronizer>().EnsureTableStructureAsync("ordertype");
-        Assert.Equal(1, await api.Scalar("BDOrders_Pdv", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @Table AND COLUMN_NAME = @Column", ("@Table", "ordertype"), ("@Column", "printer")));
+        var synchronizer = scope.ServiceProvider.GetRequiredService<TableSynchronizer>();
+        await synchronizer.EnsureTableStructureAsync("ordertype");
+        await synchronizer.EnsureTableStructureAsync("PdvNot");
+        // Each column's type with its length (-1: max), or a decimal's with its scale.
+        var types = new List<object>();
+        foreach (var (table, column) in new[] { ("ordertype", "printer"), ("ordertype", "notes"), ("ordertype", "price"), ("PdvNot", "PdvNot_Cve"), ("PdvNot", "PdvNot_Txt"), ("PdvNot", "PdvNot_Imp"), ("PdvNot", "PdvNot_Cod") })
+            types.Add(await api.Scalar("BDOrders_Pdv", "SELECT DATA_TYPE + '(' + CAST(ISNULL(CHARACTER_MAXIMUM_LENGTH, NUMERIC_SCALE) AS VARCHAR) + ')' FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @Table AND COLUMN_NAME = @Column", ("@Table", table), ("@Column", column)));
+        Assert.Equal(["nvarchar(50)", "nvarchar(-1)", "decimal(4)", "char(3)", "nvarchar(-1)", "decimal(4)", "nchar(2)"], types);
     }
 
     private static Task Send(WebSocket socket, string text) => socket.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, default);

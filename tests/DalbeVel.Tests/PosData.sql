@@ -11,5 +11,6 @@ INSERT INTO [PdvEmp] ([PdvEmp_Cve], [PdvEmp_Nom], [PdvEmp_Act]) VALUES (N'8', N'
 INSERT INTO [PdvTab] ([PdvTab_Cve], [PdvTab_Des]) VALUES (N'T1', N'Desayunos');
 INSERT INTO [PdvTabDet] ([PdvTab_Cve], [PdvTabDet_Pan], [PdvTabDet_Pos], [PdvPlu_Cve], [PdvTabDet_Col]) VALUES (N'T1', 1, 1, N'100', N'#FF0000');
 INSERT INTO [PdvTabDet] ([PdvTab_Cve], [PdvTabDet_Pan], [PdvTabDet_Pos], [PdvPlu_Cve]) VALUES (N'T1', 2, 1, N'101');
--- A POS table that the orders database also has, with a column more.
-CREATE TABLE [dbo].[ordertype] ([id] BIGINT NOT NULL, [description] NVARCHAR(255) NOT NULL, [printer] NVARCHAR(50) NULL);
+-- A POS table that the orders database also has, with columns more; and one that it lacks.
+CREATE TABLE [dbo].[ordertype] ([id] BIGINT NOT NULL, [description] NVARCHAR(255) NOT NULL, [printer] NVARCHAR(50) NULL, [notes] NVARCHAR(MAX) NULL, [price] DECIMAL(18,4) NULL);
+CREATE TABLE [dbo].[PdvNot] ([PdvNot_Cve] CHAR(3) NOT NULL, [PdvNot_Txt] NVARCHAR(MAX) NULL, [PdvNot_Imp] DECIMAL(18,4) NULL, [PdvNot_Cod] NCHAR(2) NULL);
