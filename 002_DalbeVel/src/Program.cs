@@ -42,9 +42,12 @@ internal class Program
         var builder = WebApplication.CreateBuilder(args);
         // Sources added later override earlier ones. The environment file overrides
         // appsettings.json, and user secrets added next override both. reloadOnChange lets values
-        // read per request, such as MaintenanceMode, change without a restart.
+        // read per request, such as MaintenanceMode, change without a restart. Environment
+        // variables and command-line arguments come last again, so they still override every file.
         builder.Configuration.AddJsonFile($"appsettings.{builder.Environment.EnvironmentName}.json", optional: true, reloadOnChange: true);
         builder.Configuration.AddUserSecrets<Program>();
+        builder.Configuration.AddEnvironmentVariables();
+        builder.Configuration.AddCommandLine(args);
 
         // Service Controls
         var inDocker = builder.Configuration.GetValue<bool>("InDocker");
@@ -549,10 +552,10 @@ internal class Program
             {
                 // When no Scheme is configured, the scheme of the incoming request is used to
                 // build the server URL.
-                if (string.IsNullOrEmpty(scheme)) { scheme = httpReq.Scheme; }
+                var requestScheme = string.IsNullOrEmpty(scheme) ? httpReq.Scheme : scheme;
                 // basePath is appended so generated "Try it out" calls work when the API is hosted
                 // under a sub-path behind a proxy.
-                swagger.Servers = new List<OpenApiServer>() { new() { Url = $"{scheme}://{httpReq.Host.Value}{basePath}" } };
+                swagger.Servers = new List<OpenApiServer>() { new() { Url = $"{requestScheme}://{httpReq.Host.Value}{basePath}" } };
             });
             // The same document is published twice, as Swagger 2.0 and as OpenAPI 3. Each uses its
             // own route template, so the two outputs never collide.
@@ -564,8 +567,8 @@ internal class Program
         {
             options.PreSerializeFilters.Add((swagger, httpReq) =>
             {
-                if (string.IsNullOrEmpty(scheme)) { scheme = httpReq.Scheme; }
-                swagger.Servers = new List<OpenApiServer>() { new() { Url = $"{scheme}://{httpReq.Host.Value}{basePath}" } };
+                var requestScheme = string.IsNullOrEmpty(scheme) ? httpReq.Scheme : scheme;
+                swagger.Servers = new List<OpenApiServer>() { new() { Url = $"{requestScheme}://{httpReq.Host.Value}{basePath}" } };
             });
             options.SerializeAsV2 = false;
             options.RouteTemplate = "swagger/{documentName}/openapiV3.json";

@@ -123,7 +123,7 @@ public class JobTests(ApiFixture api)
     {
         var client = api.Client();
         Assert.StartsWith("Version: 1.0.0.0", await client.GetFromJsonAsync<string>("api/v1/maintenance/version"));
-        Assert.Equal(api.Sql.ConnectionString, await client.GetFromJsonAsync<string>("api/v1/maintenance/conn"));
+        Assert.Equal(api.Sql.ConnectionString.Replace("Server", "Data Source").Replace("Password=standin;", ""), await client.GetFromJsonAsync<string>("api/v1/maintenance/conn"));
         using var updates = ApiFixture.Serve(request => request.Url.AbsolutePath == "/files/33" ? "[{\"version\":\"1.0.0.0\",\"enabled\":1}]" : "[]", out var url);
         await api.With(async () => Assert.Equal("Tiene la ultima version: 1.0.0.0", await client.GetFromJsonAsync<string>("api/v1/maintenance/update")), ("Api:Url", url));
     }
@@ -138,6 +138,7 @@ public class JobTests(ApiFixture api)
             var echo = await sent.Content.ReadFromJsonAsync<JsonElement>();
             Assert.Equal(("/api/notification/send", "{\"text\":\"hola\"}"), (Text(echo, "path"), Text(echo, "body")));
             Assert.Equal("/api/cuenta/getAllCuentaByMesa/5", Text(await api.GetJson("api/cuenta/getAllCuentaByMesa/5"), "path"));
+            Assert.Equal("/api/cuenta/getAllCuentaByMesa/Barra%20%231", Text(await api.GetJson("api/cuenta/getAllCuentaByMesa/Barra%20%231"), "path"));
         }, ("BackendUrl", url));
     }
 

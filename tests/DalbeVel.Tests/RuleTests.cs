@@ -1,6 +1,9 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 
 /// <summary>The rules that the routes rest on, and their error paths.</summary>
 [Collection("api")]
@@ -36,6 +39,21 @@ public class RuleTests(ApiFixture api)
         Assert.Equal(HttpStatusCode.ServiceUnavailable, response.StatusCode);
         Assert.Contains("maintenance", await response.Content.ReadAsStringAsync());
     }, ("MaintenanceMode", "true"));
+
+    [Fact]
+    public void EnvironmentVariablesOverrideTheEnvironmentSettingsFile()
+    {
+        var root = Directory.CreateDirectory(Path.Combine(api.Sql.DataPath, "api")).FullName;
+        File.Copy(Path.Combine(SqlStandIn.RepoRoot, "002_DalbeVel", "appsettings.json"), Path.Combine(root, "appsettings.json"));
+        File.WriteAllText(Path.Combine(root, "appsettings.Production.json"), "{\"MaintenanceMode\": false}");
+        Environment.SetEnvironmentVariable("MaintenanceMode", "true");
+        try
+        {
+            using var factory = api.Factory.WithWebHostBuilder(builder => builder.UseContentRoot(root).UseEnvironment("Production"));
+            Assert.True(factory.Services.GetRequiredService<IConfiguration>().GetValue<bool>("MaintenanceMode"));
+        }
+        finally { Environment.SetEnvironmentVariable("MaintenanceMode", null); }
+    }
 
     [Fact]
     public async Task OrderStatusMapsToTheHttpStatus()

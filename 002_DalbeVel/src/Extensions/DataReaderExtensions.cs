@@ -39,7 +39,7 @@ internal static class DataReaderExtensions
 	/// <param name="reader">The reader.</param>
 	/// <param name="fieldName">Name of the field.</param>
 	/// <returns></returns>
-	public static int ReadNullAsZeroInteger(this IDataReader reader, string fieldName, int returnData = 1)
+	public static int ReadNullAsZeroInteger(this IDataReader reader, string fieldName, int returnData = 0)
 	{
 		try
 		{
@@ -65,7 +65,7 @@ internal static class DataReaderExtensions
 	/// <param name="reader">The reader.</param>
 	/// <param name="fieldName">Name of the field.</param>
 	/// <returns></returns>
-	public static int ReadNullAsZeroDecimal(this IDataReader reader, string fieldName, int returnData = 0)
+	public static decimal ReadNullAsZeroDecimal(this IDataReader reader, string fieldName, decimal returnData = 0)
 	{
 		try
 		{
@@ -75,7 +75,7 @@ internal static class DataReaderExtensions
 			}
 			else
 			{
-				return Conversions.ToInteger(reader[fieldName]);
+				return Conversions.ToDecimal(reader[fieldName]);
 			}
 		}
 		catch (Exception ex)

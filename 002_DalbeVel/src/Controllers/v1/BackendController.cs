@@ -120,7 +120,7 @@ namespace DalbeVel.Controllers.v1
 			// Validar y limpiar la URL base
 			string baseUrl = _configuration["BackendUrl"] ?? "http://localhost:8080";
 			baseUrl = baseUrl.TrimEnd('/'); // Eliminar barra al final si existe
-			var requestUrl = baseUrl + "/api/cuenta/getAllCuentaByMesa/"+ mesaNum;
+			var requestUrl = baseUrl + "/api/cuenta/getAllCuentaByMesa/"+ Uri.EscapeDataString(mesaNum);
 
 			try
 			{

@@ -96,15 +96,18 @@ namespace DalbeVel.Controllers.v1
 
 
         /// <summary>
-        /// Obtiene la cadena de conexión a SQL Server
+        /// Obtiene la cadena de conexión a SQL Server, sin la contraseña
         /// </summary>
-        /// <returns>Cadena de conexión a SQL Server</returns>
+        /// <returns>Cadena de conexión a SQL Server, sin la contraseña</returns>
         [ApiExplorerSettings(IgnoreApi = true)] // Ocultar de Swagger
         [HttpGet("conn")]
         [ProducesResponseType(typeof(string), 200)] //OK
         public async Task<IActionResult> ReadConn()
         {
-            string result = _contextService.MsSqlConn.TrimEnd(';') + ";"; 
+            // The password is left out, as SqlClient leaves it out of an open connection's string.
+            var connectionString = new Microsoft.Data.SqlClient.SqlConnectionStringBuilder(_contextService.MsSqlConn);
+            connectionString.Remove("Password");
+            string result = connectionString.ConnectionString.TrimEnd(';') + ";";
             
             if (result != null)
                 return Ok(result);
