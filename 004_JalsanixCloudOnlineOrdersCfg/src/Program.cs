@@ -19,7 +19,7 @@ namespace Jalsanix_Cloud_Online_Orders_Cfg
 
             //Read Path
             string? localFile = Path.Combine(Path.Combine(Directory.GetCurrentDirectory(), ".."), "appsettings.json");
-            if (localFile != null)
+            if (File.Exists(localFile))
             {
                 var builder = new ConfigurationBuilder().SetBasePath(Directory.GetCurrentDirectory()).AddJsonFile(localFile, optional: true, reloadOnChange: true);
                 Configuration = builder.Build();

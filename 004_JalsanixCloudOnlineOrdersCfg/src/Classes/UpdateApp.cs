@@ -166,7 +166,7 @@ namespace Jalsanix_Cloud_Online_Orders_Cfg.Classes
                 FileName = filePath,
                 WorkingDirectory = Path.GetDirectoryName(filePath),
                 Arguments = arguments,
-                UseShellExecute = false,
+                UseShellExecute = true,
                 Verb = "runas",
                 WindowStyle = ProcessWindowStyle.Minimized
             };
