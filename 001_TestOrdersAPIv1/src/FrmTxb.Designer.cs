@@ -216,7 +216,7 @@ public class FrmTxb : Form
 
     private void FrmTxb_FormClosing(object sender, FormClosingEventArgs e)
     {
-        e.Cancel = true;
+        e.Cancel = e.CloseReason == CloseReason.UserClosing;
 
         My.MyProject.Forms.FrmMain.isFrmTxbVisible = false;
         this.Hide();
