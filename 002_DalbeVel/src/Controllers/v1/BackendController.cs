@@ -19,11 +19,11 @@ namespace DalbeVel.Controllers.v1
     [ApiController]
     [ApiKeyAuthorization]
     [OutputCache(PolicyName = "NoCache")]
-    [ProducesResponseType(400)] //Bad Request
-    [ProducesResponseType(401)] //Unauthorized
-    [ProducesResponseType(403)] //Forbidden
-    [ProducesResponseType(500)] //Internal Server Error
-    [ProducesResponseType(503)] //Service Unavailable
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(StatusCodes.Status401Unauthorized)]
+    [ProducesResponseType(StatusCodes.Status403Forbidden)]
+    [ProducesResponseType(StatusCodes.Status500InternalServerError)]
+    [ProducesResponseType(StatusCodes.Status503ServiceUnavailable)]
     [StoreOpen]
     public class BackendController : ControllerBase
     {
@@ -102,7 +102,7 @@ namespace DalbeVel.Controllers.v1
 			catch (HttpRequestException httpEx)
 			{
 				// Manejo específico de errores HTTP
-				return StatusCode(500, new { 
+				return StatusCode(StatusCodes.Status500InternalServerError, new { 
 					error = "Error al comunicarse con el endpoint remoto (00)", 
 					details = httpEx.Message,
 				});
@@ -158,7 +158,7 @@ namespace DalbeVel.Controllers.v1
 			catch (HttpRequestException httpEx)
 			{
 				// Manejo específico de errores HTTP
-				return StatusCode(500, new { 
+				return StatusCode(StatusCodes.Status500InternalServerError, new { 
 					error = "Error al comunicarse con el endpoint remoto (01)", 
 					details = httpEx.Message,
 				});

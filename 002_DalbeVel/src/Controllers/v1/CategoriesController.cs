@@ -1,4 +1,3 @@
-using System.Net;
 using Microsoft.AspNetCore.Mvc;
 using VallaRix.Interfaces;
 using VallaRix.Models;
@@ -17,11 +16,11 @@ namespace DalbeVel.Controllers.v1
     [ApiKeyAuthorization]
     [OutputCache(PolicyName = "NoCache")]
     [StoreOpen]
-    [ProducesResponseType(400)] //Bad Request
-    [ProducesResponseType(401)] //Unauthorized
-    [ProducesResponseType(403)] //Forbidden
-    [ProducesResponseType(500)] //Internal Server Error
-    [ProducesResponseType(503)] //Service Unavailable
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(StatusCodes.Status401Unauthorized)]
+    [ProducesResponseType(StatusCodes.Status403Forbidden)]
+    [ProducesResponseType(StatusCodes.Status500InternalServerError)]
+    [ProducesResponseType(StatusCodes.Status503ServiceUnavailable)]
     public class CategoriesController : ControllerBase
     {
         private readonly ILogger<CategoriesController> _logger;
@@ -42,7 +41,7 @@ namespace DalbeVel.Controllers.v1
         /// <param name="publicVariables">The publicVariables<see cref="PublicVariables"/></param>
         /// <param name="plusOnlineOrders">The plusOnlineOrders<see cref="IPlusOnlineOrders"/></param>
         /// <param name="contextService">The contextService<see cref="IContextService"/></param>
-        /// <param name="categoriesOnlineOrders">The categoriesOnlineOrdersI<see cref="ICategoriesOnlineOrders"/></param>
+        /// <param name="categoriesOnlineOrders">The categoriesOnlineOrders<see cref="ICategoriesOnlineOrders"/></param>
         /// <param name="backendPdvOnlineOrders">The backendPdvOnlineOrders<see cref="IBackendPdvOnlineOrders"/></param>
         public CategoriesController(ILogger<CategoriesController> logger, IConfiguration configuration, IHttpContextAccessor httpContextAccessor, PublicVariables publicVariables, IPlusOnlineOrders plusOnlineOrders, IContextService contextService, ICategoriesOnlineOrders categoriesOnlineOrders, IBackendPdvOnlineOrders backendPdvOnlineOrders)
         {
@@ -60,13 +59,12 @@ namespace DalbeVel.Controllers.v1
         /// Get Product Category Articles
         /// </summary>
         [HttpGet("categories")]
-        [ProducesResponseType(typeof(List<PLUVista>), 200)] //OK
+        [ProducesResponseType(typeof(List<PLUVista>), StatusCodes.Status200OK)]
         public async Task<IActionResult> GetCategories()
         {
-            var resultActiveTable = await _backendPdvOnlineOrders.ReadPlusAsync("", 2, "", "", "0");
-            var plusConfig = resultActiveTable;
+            var plusConfig = await _backendPdvOnlineOrders.ReadPlusAsync("", 2, "", "", "0");
             if (plusConfig == null)
-                return StatusCode((int)HttpStatusCode.InternalServerError);
+                return StatusCode(StatusCodes.Status500InternalServerError);
             else if (plusConfig.Count > 0)
                 return Ok(plusConfig);
             else
@@ -77,13 +75,12 @@ namespace DalbeVel.Controllers.v1
         /// Get Article subcategories 
         /// </summary>
         [HttpGet("sub-categories")]
-        [ProducesResponseType(typeof(List<PLUVista>), 200)] //OK
+        [ProducesResponseType(typeof(List<PLUVista>), StatusCodes.Status200OK)]
         public async Task<IActionResult> GetSubCategories()
         {
-            var resultActiveTable = await _backendPdvOnlineOrders.ReadPlusAsync("", 1, "", "", "0");
-            var plusConfig = resultActiveTable;
+            var plusConfig = await _backendPdvOnlineOrders.ReadPlusAsync("", 1, "", "", "0");
             if (plusConfig == null)
-                return StatusCode((int)HttpStatusCode.InternalServerError);
+                return StatusCode(StatusCodes.Status500InternalServerError);
             else if (plusConfig.Count > 0)
                 return Ok(plusConfig);
             else
@@ -94,13 +91,12 @@ namespace DalbeVel.Controllers.v1
         /// Gets PLU by category.
         /// </summary>
         [HttpGet("categories/{category}/{amount:decimal}")]
-        [ProducesResponseType(typeof(List<PLUVista>), 200)] //OK
+        [ProducesResponseType(typeof(List<PLUVista>), StatusCodes.Status200OK)]
         public async Task<IActionResult> GetCategories(string category, decimal amount = 0)
         {
-            var resultActiveTable = await _backendPdvOnlineOrders.ReadPlusAsync("", 3, category, amount.ToString(),"0");
-            var plusConfig = resultActiveTable;
+            var plusConfig = await _backendPdvOnlineOrders.ReadPlusAsync("", 3, category, amount.ToString(),"0");
             if (plusConfig == null)
-                return StatusCode((int)HttpStatusCode.InternalServerError);
+                return StatusCode(StatusCodes.Status500InternalServerError);
             else if (plusConfig.Count > 0)
                 return Ok(plusConfig);
             else

@@ -1,4 +1,3 @@
-using System.Net;
 using Microsoft.AspNetCore.Mvc;
 using VallaRix.Interfaces;
 using VallaRix.Models;
@@ -16,11 +15,11 @@ namespace DalbeVel.Controllers.v1
     [Attributes.ApiKeyAuthorization]
     [OutputCache(PolicyName = "NoCache")]
     [Attributes.StoreOpen]
-    [ProducesResponseType(400)] //Bad Request
-    [ProducesResponseType(401)] //Unauthorized
-    [ProducesResponseType(403)] //Forbidden
-    [ProducesResponseType(500)] //Internal Server Error
-    [ProducesResponseType(503)] //Service Unavailable
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(StatusCodes.Status401Unauthorized)]
+    [ProducesResponseType(StatusCodes.Status403Forbidden)]
+    [ProducesResponseType(StatusCodes.Status500InternalServerError)]
+    [ProducesResponseType(StatusCodes.Status503ServiceUnavailable)]
     public class EmployeesController : ControllerBase
     {
         private readonly ILogger<EmployeesController> _logger;
@@ -43,7 +42,7 @@ namespace DalbeVel.Controllers.v1
         /// <param name="plusOnlineOrders">The plusOnlineOrders<see cref="IPlusOnlineOrders"/></param>
         /// <param name="contextService">The contextService<see cref="IContextService"/></param>
         /// <param name="employeesOnlineOrders">The employeesOnlineOrders<see cref="IEmployeesOnlineOrders"/></param>
-        /// <param name="ordersOnlineOrders">The ordersOnlineOrders I<see cref="IOrdersOnlineOrders"/></param>
+        /// <param name="ordersOnlineOrders">The ordersOnlineOrders<see cref="IOrdersOnlineOrders"/></param>
         public EmployeesController(ILogger<EmployeesController> logger, IConfiguration configuration, IHttpContextAccessor httpContextAccessor, PublicVariables publicVariables, IPlusOnlineOrders plusOnlineOrders, IContextService contextService, IEmployeesOnlineOrders employeesOnlineOrders, IOrdersOnlineOrders ordersOnlineOrders)
         {
             _logger = logger;
@@ -60,13 +59,12 @@ namespace DalbeVel.Controllers.v1
         /// Consulta de todos los empleados y ordenes activas en caso de conocer el numero de empleado.
         /// </summary>
         [HttpGet("", Name = "Consulta Empleados")]
-        [ProducesResponseType(typeof(List<Employee>), 200)] //OK
+        [ProducesResponseType(typeof(List<Employee>), StatusCodes.Status200OK)]
         public async Task<IActionResult> GetEmployees()
         {
-            var resultActiveTable = await _employeesOnlineOrders.ReadEmployeesAsync("%");
-            var employees = resultActiveTable;
+            var employees = await _employeesOnlineOrders.ReadEmployeesAsync("%");
             if (employees == null)
-                return StatusCode((int)HttpStatusCode.InternalServerError);
+                return StatusCode(StatusCodes.Status500InternalServerError);
             else if (employees.Count > 0)
                 return Ok(employees);
             else
@@ -77,13 +75,12 @@ namespace DalbeVel.Controllers.v1
         /// Obtiene empleados por numero.
         /// </summary>
         [HttpGet("{id}", Name = "Consulta Empleado por numero")]
-        [ProducesResponseType(typeof(List<Employee>), 200)] //OK
+        [ProducesResponseType(typeof(List<Employee>), StatusCodes.Status200OK)]
         public async Task<IActionResult> GetEmployee(string id)
         {
-            var resultActiveTable = await _employeesOnlineOrders.ReadEmployeesAsync(id);
-            var employees = resultActiveTable;
+            var employees = await _employeesOnlineOrders.ReadEmployeesAsync(id);
             if (employees == null)
-                return StatusCode((int)HttpStatusCode.InternalServerError);
+                return StatusCode(StatusCodes.Status500InternalServerError);
             else if (employees.Count > 0)
                 return Ok(employees);
             else
@@ -94,17 +91,16 @@ namespace DalbeVel.Controllers.v1
         /// Obtiene ordenes activas por empleado.
         /// </summary>
         [HttpGet("{id}/orders", Name = "Consulta de Ordenes Activas por Empleado")]
-        [ProducesResponseType(typeof(List<Employee>), 200)] //OK
+        [ProducesResponseType(typeof(List<Employee>), StatusCodes.Status200OK)]
         public async Task<IActionResult> GetEmployeeOrders(string id)
         {
-            var resultActiveTable = await _ordersOnlineOrders.ReadLocalOrderAsync("", "1", id);
-            var employees = resultActiveTable;
-            if (employees == null)
-                return StatusCode((int)HttpStatusCode.InternalServerError);
-            else if (employees.Count > 0)
-                return Ok(employees);
+            var orders = await _ordersOnlineOrders.ReadLocalOrderAsync("", "1", id);
+            if (orders == null)
+                return StatusCode(StatusCodes.Status500InternalServerError);
+            else if (orders.Count > 0)
+                return Ok(orders);
             else
-                return NotFound(employees);
+                return NotFound(orders);
         }
     }
 }

@@ -17,9 +17,9 @@ namespace DalbeVel.Controllers.v1
     [ApiController]
     [ApiKeyAuthorization]
     [Produces("application/json")]
-    [ProducesResponseType(400)] //Bad Request
-    [ProducesResponseType(401)] //Unauthorized
-    [ProducesResponseType(403)] //Forbidden
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(StatusCodes.Status401Unauthorized)]
+    [ProducesResponseType(StatusCodes.Status403Forbidden)]
     [OutputCache(PolicyName = "NoCache")]
     public class MaintenanceController : ControllerBase
     {
@@ -101,7 +101,7 @@ namespace DalbeVel.Controllers.v1
         /// <returns>Cadena de conexión a SQL Server, sin la contraseña</returns>
         [ApiExplorerSettings(IgnoreApi = true)] // Ocultar de Swagger
         [HttpGet("conn")]
-        [ProducesResponseType(typeof(string), 200)] //OK
+        [ProducesResponseType(typeof(string), StatusCodes.Status200OK)]
         public async Task<IActionResult> ReadConn()
         {
             // The password is left out, as SqlClient leaves it out of an open connection's string.

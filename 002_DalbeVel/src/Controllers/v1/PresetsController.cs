@@ -55,12 +55,12 @@ public class PresetsController : ControllerBase
     public async Task<IActionResult> GetPresets(string tableroId)
     {
         // Board 1 is the main board; the secondboard route reads the same id with 2.
-        var plus = await _backendPdvOnlineOrders.ReadPresetsAsync(tableroId, 1);
+        var presets = await _backendPdvOnlineOrders.ReadPresetsAsync(tableroId, 1);
 
         // Null is treated as not found here, not as a failed read as in the product endpoints; an
         // empty list still returns 200.
-        if (plus == null) return NotFound();
-        return Ok(plus);
+        if (presets == null) return NotFound();
+        return Ok(presets);
     }
 
     /// <summary>
@@ -71,10 +71,10 @@ public class PresetsController : ControllerBase
     public async Task<IActionResult> GetPresetSecondBoard(string tableroId)
     {
         // Same read as the main board but with board number 2; the null handling is the same.
-        var plus = await _backendPdvOnlineOrders.ReadPresetsAsync(tableroId, 2);
+        var presets = await _backendPdvOnlineOrders.ReadPresetsAsync(tableroId, 2);
 
-        if (plus == null) return NotFound();
-        return Ok(plus);
+        if (presets == null) return NotFound();
+        return Ok(presets);
     }
 
     /// <summary>
@@ -86,10 +86,10 @@ public class PresetsController : ControllerBase
     {
         // An empty id reads the whole catalog; the by-id route passes its id through the same
         // call.
-        var plus = await _backendPdvOnlineOrders.ReadPresetsCatalogAsync("");
+        var catalog = await _backendPdvOnlineOrders.ReadPresetsCatalogAsync("");
 
-        if (plus == null) return NotFound();
-        return Ok(plus);
+        if (catalog == null) return NotFound();
+        return Ok(catalog);
     }
 
     /// <summary>
@@ -99,12 +99,12 @@ public class PresetsController : ControllerBase
     [ProducesResponseType(typeof(List<TableroVistaCatalogo>), StatusCodes.Status200OK)]
     public async Task<IActionResult> GetPresetsCatalogPerId(string tableroId)
     {
-        var plus = await _backendPdvOnlineOrders.ReadPresetsCatalogAsync(tableroId);
+        var catalog = await _backendPdvOnlineOrders.ReadPresetsCatalogAsync(tableroId);
 
         // A catalog lookup that finds nothing but returns an empty list answers 200 with an empty
         // body list.
-        if (plus == null) return NotFound();
-        return Ok(plus);
+        if (catalog == null) return NotFound();
+        return Ok(catalog);
     }
 
     #endregion Methods

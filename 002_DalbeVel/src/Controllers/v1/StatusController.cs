@@ -9,7 +9,6 @@ using VallaRix.Interfaces;
 using VallaRix.Models;
 using LordaTec_SiePdv_Online_Orders_PublicVariables;
 using LordaTec_SiePdv_Online_Orders_PublicVariables.Interfaces;
-using static VallaRix.Models.StoreHoursOptions;
 
 namespace DalbeVel.Controllers.v1;
 
@@ -66,10 +65,10 @@ public class StatusController : ControllerBase
         {
             // IOptionsSnapshot is read per request, so edits to the store-hours configuration show
             // up here without a restart.
-            var opts1 = optionsSnapshot.Value;
+            var storeHoursOptions = optionsSnapshot.Value;
             // When UseOpenCloseDaysHours is false, the open answer carries only the message and no
             // Details.
-            if (opts1.UseOpenCloseDaysHours)
+            if (storeHoursOptions.UseOpenCloseDaysHours)
             {
                 // Hours are formatted as two-digit hours and minutes with an escaped colon, for
                 // example "08:30".
@@ -78,9 +77,9 @@ public class StatusController : ControllerBase
                     Message = "The store is currently open.",
                     Details = new
                     {
-                        OpenDays = opts1.OpenDays,
-                        OpenHours = opts1.OpenHours.ToString(@"hh\:mm"),
-                        CloseHours = opts1.CloseHours.ToString(@"hh\:mm")
+                        OpenDays = storeHoursOptions.OpenDays,
+                        OpenHours = storeHoursOptions.OpenHours.ToString(@"hh\:mm"),
+                        CloseHours = storeHoursOptions.CloseHours.ToString(@"hh\:mm")
                     }
                 };
                 return Ok(message);
@@ -95,15 +94,15 @@ public class StatusController : ControllerBase
         {
             // The down answer always includes the configured days and hours, whatever
             // UseOpenCloseDaysHours says.
-            var opts2 = optionsSnapshot.Value;
+            var storeHoursOptions = optionsSnapshot.Value;
             var message = new
             {
                 Message = "The store is currently down.",
                 Details = new
                 {
-                    OpenDays = opts2.OpenDays,
-                    OpenHours = opts2.OpenHours.ToString(@"hh\:mm"),
-                    CloseHours = opts2.CloseHours.ToString(@"hh\:mm")
+                    OpenDays = storeHoursOptions.OpenDays,
+                    OpenHours = storeHoursOptions.OpenHours.ToString(@"hh\:mm"),
+                    CloseHours = storeHoursOptions.CloseHours.ToString(@"hh\:mm")
                 }
             };
             // Clients tell "down" from "open" by this status code as well as by the message text.

@@ -112,7 +112,7 @@ public class StoreController : ControllerBase
             // When the store is down the configured hours are always sent, even if
             // UseOpenCloseDaysHours is off, so callers can show when it reopens.
             var storeHoursOptions = optionsSnapshot.Value;
-            var storeDowmResponse = new
+            var storeDownResponse = new
             {
                 message = "The store is currently down.",
                 storeDown = new
@@ -125,7 +125,7 @@ public class StoreController : ControllerBase
 
             // Down is answered as 500 with a body, so clients that check only the status code read
             // it as a failure, not as closed.
-            return StatusCode(StatusCodes.Status500InternalServerError, storeDowmResponse);
+            return StatusCode(StatusCodes.Status500InternalServerError, storeDownResponse);
         }
 
     }
