@@ -58,7 +58,7 @@ internal class Program
         var scheme = builder.Configuration["Scheme"];
         var basePath = builder.Configuration["Server:BasePath"];
         var docName = builder.Configuration["SwaggerUI:Name"];
-        var UIPath = "/ui";
+        var uiPath = "/ui";
 
         // Management for Websockets
         var webSocketHandler = new WebSocketHandler();
@@ -194,13 +194,13 @@ internal class Program
         builder.Host.UseSerilog();
 
         // Health checks UI
-        var hUrl = "/health";
+        var healthUrl = "/health";
         builder.Services.AddHealthChecks();
         builder.Services.AddHealthChecksUI(options =>
         {
             // The UI polls this relative address every healthChecksUiInterval seconds. A value of
             // 0 comes from a missing setting.
-            options.AddHealthCheckEndpoint("Healthcheck API", hUrl);
+            options.AddHealthCheckEndpoint("Healthcheck API", healthUrl);
             options.SetEvaluationTimeInSeconds(healthChecksUiInterval);
         });
 
@@ -352,7 +352,7 @@ internal class Program
 
             app.UseHealthChecks("/health").UseHealthChecksUI(config =>
             {
-                config.UIPath = UIPath;
+                config.UIPath = uiPath;
                 config.UseRelativeApiPath = true;
             });
         }
@@ -360,7 +360,7 @@ internal class Program
         // Request logging
         app.UseSerilogRequestLogging(options =>
         {
-            options.MessageTemplate = "{ClientIp} {RequestScheme} {RequestMethod} {RequestPath} responded {StatusCode} in {Elapsed:0.0000} ms, SessionID: {Guid}, RequestHost: {RequestHost}".TrimEnd();
+            options.MessageTemplate = "{ClientIp} {RequestScheme} {RequestMethod} {RequestPath} responded {StatusCode} in {Elapsed:0.0000} ms, SessionID: {Guid}, RequestHost: {RequestHost}";
             // Every completed request is logged at Information, even on errors or exceptions. A
             // file's Warning threshold therefore never catches request-completion events.
             options.GetLevel = (httpContext, elapsed, ex) => LogEventLevel.Information;
@@ -369,8 +369,8 @@ internal class Program
             options.EnrichDiagnosticContext = (diagnosticContext, httpContext) =>
             {
                 diagnosticContext.Set("RequestHost", httpContext.Request.Host.Value);
-                diagnosticContext.Set("RequestScheme", httpContext.Request.Scheme.ToString().ToUpper());
-                diagnosticContext.Set("Guid", httpContext.Request.HttpContext.TraceIdentifier);
+                diagnosticContext.Set("RequestScheme", httpContext.Request.Scheme.ToUpper());
+                diagnosticContext.Set("Guid", httpContext.TraceIdentifier);
             };
         });
 
@@ -452,7 +452,6 @@ internal class Program
         fileExtensionContentTypeProvider.Mappings[".sql"]       = "application/x-sql";                             // SQL
         fileExtensionContentTypeProvider.Mappings[".tif"]       = "image/x-tiff";                                  // Image
         fileExtensionContentTypeProvider.Mappings[".tiff"]      = "image/tiff";                                    // Image
-        fileExtensionContentTypeProvider.Mappings[".test"]      = "image/test";                                    // Image test file
         fileExtensionContentTypeProvider.Mappings[".test"]      = "image/test";                                    // Image test file
         fileExtensionContentTypeProvider.Mappings[".txt"]       = "text/plain";                                    // Text file
         fileExtensionContentTypeProvider.Mappings[".text"]      = "text/plain";                                    // Text file
@@ -621,7 +620,7 @@ internal class Program
             {
                 // The response ends here without calling next, so no later middleware or
                 // controller runs.
-                httpContext.Response.StatusCode = 503; // Service Unavailable
+                httpContext.Response.StatusCode = StatusCodes.Status503ServiceUnavailable;
                 await httpContext.Response.WriteAsync("Service is undergoing maintenance. Please try again later.");
             }
             else
@@ -648,7 +647,7 @@ internal class Program
                 }
                 else
                 {
-                    context.Response.StatusCode = 400;
+                    context.Response.StatusCode = StatusCodes.Status400BadRequest;
                 }
             }
             else

@@ -52,8 +52,7 @@ public class SimpleHashExtensions
 	        hashAlgorithm = "";
 	
 	    // Initialize appropriate hashing algorithm class.
-	    string switchExpr = hashAlgorithm.ToUpper() ?? "";
-		switch (switchExpr)
+		switch (hashAlgorithm.ToUpper())
 	    {
 	        case "SHA1":
 	            h_alg = new SHA1Managed();
@@ -113,8 +112,7 @@ public class SimpleHashExtensions
 	        int hashSizeInBits, hashSizeInBytes;
 	
 	        // Initialize appropriate hashing algorithm class.
-	        string switchExpr = hashAlgorithm.ToUpper() ?? "";
-		    switch (switchExpr)
+		    switch (hashAlgorithm.ToUpper())
 	        {
 	            case "SHA1":
 	                hashSizeInBits = 160;
@@ -134,7 +132,7 @@ public class SimpleHashExtensions
 	                break;
 	        }
 	        // Convert size of hash from bits to bytes.
-	        hashSizeInBytes = (int)Math.Round(hashSizeInBits / 8.0d);
+	        hashSizeInBytes = hashSizeInBits / 8;
 	
 	        // Make sure that the specified hash value is long enough.
 	        if (hashWithSaltBytes.Length < hashSizeInBytes)
@@ -145,7 +143,7 @@ public class SimpleHashExtensions
 	        var saltBytes = new byte[hashWithSaltBytes.Length - hashSizeInBytes];
 	
 	        // Copy salt from the end of the hash to the new array.
-	        for (int i = saltBytes.Length - 1, loopTo = 0; i >= loopTo; i -= 1)
+	        for (var i = saltBytes.Length - 1; i >= 0; i--)
 	            saltBytes[i] = hashWithSaltBytes[hashSizeInBytes + i];
 	
 	        // Compute a new hash string.
