@@ -76,14 +76,14 @@ namespace VallaRix.Classes
                 // step runs only when full-text is installed on the instance. The batch switches
                 // ANSI_NULLS, QUOTED_IDENTIFIER and CONCAT_NULL_YIELDS_NULL off and sets simple
                 // recovery, which changes how queries against this database behave.
-                string strSQLQuery2 = "IF (1 = FULLTEXTSERVICEPROPERTY('IsFullTextInstalled')) begin " + "EXEC [" + databaseName + "].[dbo].[sp_fulltext_database] @action = 'enable' end; ALTER DATABASE [" + databaseName + "] SET ANSI_NULL_DEFAULT OFF; ALTER DATABASE [" + databaseName + "] SET ANSI_NULLS OFF;  ALTER DATABASE [" + databaseName + "] SET ANSI_PADDING OFF;  ALTER DATABASE [" + databaseName + "] SET ANSI_WARNINGS OFF;  ALTER DATABASE [" + databaseName + "] SET ARITHABORT OFF;  ALTER DATABASE [" + databaseName + "] SET AUTO_CLOSE OFF;  ALTER DATABASE [" + databaseName + "] SET AUTO_SHRINK OFF;  ALTER DATABASE [" + databaseName + "] SET AUTO_UPDATE_STATISTICS ON; ALTER DATABASE [" + databaseName + "] SET CURSOR_CLOSE_ON_COMMIT OFF; ALTER DATABASE [" + databaseName + "] SET CURSOR_DEFAULT  GLOBAL;  ALTER DATABASE [" + databaseName + "] SET CONCAT_NULL_YIELDS_NULL OFF;  ALTER DATABASE [" + databaseName + "] SET NUMERIC_ROUNDABORT OFF;  ALTER DATABASE [" + databaseName + "] SET QUOTED_IDENTIFIER OFF;  ALTER DATABASE [" + databaseName + "] SET RECURSIVE_TRIGGERS OFF;  ALTER DATABASE [" + databaseName + "] SET DISABLE_BROKER;  ALTER DATABASE [" + databaseName + "] SET AUTO_UPDATE_STATISTICS_ASYNC OFF;  ALTER DATABASE [" + databaseName + "] SET DATE_CORRELATION_OPTIMIZATION OFF;  ALTER DATABASE [" + databaseName + "] SET TRUSTWORTHY OFF;  ALTER DATABASE [" + databaseName + "] SET ALLOW_SNAPSHOT_ISOLATION OFF;  ALTER DATABASE [" + databaseName + "] SET PARAMETERIZATION SIMPLE;  ALTER DATABASE [" + databaseName + "] SET READ_COMMITTED_SNAPSHOT OFF;  ALTER DATABASE [" + databaseName + "] SET HONOR_BROKER_PRIORITY OFF;  ALTER DATABASE [" + databaseName + "] SET RECOVERY SIMPLE;  ALTER DATABASE [" + databaseName + "] SET MULTI_USER; ALTER DATABASE [" + databaseName + "] SET PAGE_VERIFY CHECKSUM; ALTER DATABASE [" + databaseName + "] SET DB_CHAINING OFF; ALTER DATABASE [" + databaseName + "] SET READ_WRITE;  ";
+                string databaseOptionsSql = "IF (1 = FULLTEXTSERVICEPROPERTY('IsFullTextInstalled')) begin " + "EXEC [" + databaseName + "].[dbo].[sp_fulltext_database] @action = 'enable' end; ALTER DATABASE [" + databaseName + "] SET ANSI_NULL_DEFAULT OFF; ALTER DATABASE [" + databaseName + "] SET ANSI_NULLS OFF;  ALTER DATABASE [" + databaseName + "] SET ANSI_PADDING OFF;  ALTER DATABASE [" + databaseName + "] SET ANSI_WARNINGS OFF;  ALTER DATABASE [" + databaseName + "] SET ARITHABORT OFF;  ALTER DATABASE [" + databaseName + "] SET AUTO_CLOSE OFF;  ALTER DATABASE [" + databaseName + "] SET AUTO_SHRINK OFF;  ALTER DATABASE [" + databaseName + "] SET AUTO_UPDATE_STATISTICS ON; ALTER DATABASE [" + databaseName + "] SET CURSOR_CLOSE_ON_COMMIT OFF; ALTER DATABASE [" + databaseName + "] SET CURSOR_DEFAULT  GLOBAL;  ALTER DATABASE [" + databaseName + "] SET CONCAT_NULL_YIELDS_NULL OFF;  ALTER DATABASE [" + databaseName + "] SET NUMERIC_ROUNDABORT OFF;  ALTER DATABASE [" + databaseName + "] SET QUOTED_IDENTIFIER OFF;  ALTER DATABASE [" + databaseName + "] SET RECURSIVE_TRIGGERS OFF;  ALTER DATABASE [" + databaseName + "] SET DISABLE_BROKER;  ALTER DATABASE [" + databaseName + "] SET AUTO_UPDATE_STATISTICS_ASYNC OFF;  ALTER DATABASE [" + databaseName + "] SET DATE_CORRELATION_OPTIMIZATION OFF;  ALTER DATABASE [" + databaseName + "] SET TRUSTWORTHY OFF;  ALTER DATABASE [" + databaseName + "] SET ALLOW_SNAPSHOT_ISOLATION OFF;  ALTER DATABASE [" + databaseName + "] SET PARAMETERIZATION SIMPLE;  ALTER DATABASE [" + databaseName + "] SET READ_COMMITTED_SNAPSHOT OFF;  ALTER DATABASE [" + databaseName + "] SET HONOR_BROKER_PRIORITY OFF;  ALTER DATABASE [" + databaseName + "] SET RECOVERY SIMPLE;  ALTER DATABASE [" + databaseName + "] SET MULTI_USER; ALTER DATABASE [" + databaseName + "] SET PAGE_VERIFY CHECKSUM; ALTER DATABASE [" + databaseName + "] SET DB_CHAINING OFF; ALTER DATABASE [" + databaseName + "] SET READ_WRITE;  ";
 
                 // The base connection string is normalised to end in exactly one semicolon before
                 // a Database key is appended; a missing setting makes TrimEnd throw, which lands
                 // in the catch and returns false.
                 var connectionString = _configuration["ConnectionStrings:MSSqlConnection"].TrimEnd(';') + ";";
                 // Creation must run against master, since the target database may not exist yet.
-                connectionString += $"Database=master";
+                connectionString += "Database=master";
 
                 using (var connection = new SqlConnection(connectionString))
                 {
@@ -100,15 +100,15 @@ namespace VallaRix.Classes
                         {
                             // A second connection is opened for the option batch while the first
                             // is still open.
-                            using (var command2 = new SqlConnection(connectionString))
+                            using (var optionsConnection = new SqlConnection(connectionString))
                             {
-                                await command2.OpenAsync();
-                                using (var command22 = new SqlCommand(strSQLQuery2, command2))
+                                await optionsConnection.OpenAsync();
+                                using (var optionsCommand = new SqlCommand(databaseOptionsSql, optionsConnection))
                                 {
-                                    await command22.ExecuteNonQueryAsync();
+                                    await optionsCommand.ExecuteNonQueryAsync();
                                 }
 
-                                command2.Close();
+                                optionsConnection.Close();
                             }
                         }
 
@@ -133,7 +133,7 @@ namespace VallaRix.Classes
                         {
                             //Verificar y creal tabla si no existe
                             if (connection.GetSchema("Columns").Select("TABLE_NAME = '" + tableName + "'").Length == 0)
-                                switch (tableName ?? "")
+                                switch (tableName)
                                 {
                                     case "localorders":
                                         {

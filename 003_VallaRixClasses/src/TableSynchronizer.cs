@@ -42,10 +42,10 @@ public class TableSynchronizer
     public async Task EnsureTableStructureAsync(string tableName)
     {
         // Verificar si la tabla existe en la base de datos de destino
-        var tableCount = await TableExistsInDestinationAsync(tableName);
+        var tableExists = await TableExistsInDestinationAsync(tableName);
 
-        // Si la cantidad de tablas es 0, creamos la tabla en la base de datos de destino
-        if (!tableCount)
+        // Si la tabla no existe, la creamos en la base de datos de destino
+        if (!tableExists)
         {
             // Creation failures are swallowed below. An empty script is skipped, so a table the
             // source lacks produces a warning, not an exception.
