@@ -37,7 +37,7 @@ namespace Jalsanix_Cloud_Online_Orders_Cfg
             try
             {
                 DataTable dtPlus = new();
-                string sql = $"SELECT * FROM PdvPlu ORDER BY PdvPlu_Cve ASC;";
+                string sql = "SELECT * FROM PdvPlu ORDER BY PdvPlu_Cve ASC;";
                 var connstr = VarGlobals.GlobalConnectionSettings;
                 var db = "BdPdv";
 
@@ -70,7 +70,7 @@ namespace Jalsanix_Cloud_Online_Orders_Cfg
             try
             {
                 DataTable dtEmp = new();
-                string sql = $"SELECT * FROM PdvEmp ORDER BY PdvEmp_Cve ASC;";
+                string sql = "SELECT * FROM PdvEmp ORDER BY PdvEmp_Cve ASC;";
                 var connstr = VarGlobals.GlobalConnectionSettings;
                 var db = "BdPdv";
 
@@ -103,7 +103,7 @@ namespace Jalsanix_Cloud_Online_Orders_Cfg
             try
             {
                 DataTable dtTpo = new();
-                string sql = $"SELECT * FROM PdvTpo ORDER BY PdvTpo_Cve ASC;";
+                string sql = "SELECT * FROM PdvTpo ORDER BY PdvTpo_Cve ASC;";
                 var connstr = VarGlobals.GlobalConnectionSettings;
                 var db = "BdPdv";
 

@@ -26,7 +26,7 @@ namespace Jalsanix_Cloud_Online_Orders_Cfg
                 VarGlobals.GlobalRootDocsPath = Configuration["RootDataPath"];
                 if (!string.IsNullOrEmpty(VarGlobals.GlobalRootDocsPath))
                 {
-                    builder.AddJsonFile(Path.Combine(VarGlobals.GlobalRootDocsPath, $@"data\settings.json"), optional: true, reloadOnChange: true);
+                    builder.AddJsonFile(Path.Combine(VarGlobals.GlobalRootDocsPath, @"data\settings.json"), optional: true, reloadOnChange: true);
                     Configuration = builder.Build();
                 }
             }
@@ -36,8 +36,7 @@ namespace Jalsanix_Cloud_Online_Orders_Cfg
                 return;
             }
 
-            ApplicationConfiguration.Initialize()
-            ;
+            ApplicationConfiguration.Initialize();
             Application.Run(new FrmMain());
         }
 

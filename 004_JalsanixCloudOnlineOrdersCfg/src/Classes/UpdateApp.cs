@@ -44,7 +44,7 @@ namespace Jalsanix_Cloud_Online_Orders_Cfg.Classes
 
             HttpClient.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue(".NET", targetFramework));
             HttpClient.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue(assembly.GetName().Name!, FileVersionInfo.GetVersionInfo(assembly.Location).FileVersion));
-            HttpClient.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue("(+" + $"{UpdateApiUrl}" + ")"));
+            HttpClient.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue($"(+{UpdateApiUrl})"));
         }
 
         public async void CheckUpdate(bool autorun = true)
@@ -63,7 +63,6 @@ namespace Jalsanix_Cloud_Online_Orders_Cfg.Classes
                 {
                     var jsonResponse = await response.Content.ReadAsStringAsync();
                     filesData = JsonConvert.DeserializeObject<List<FileData>>(jsonResponse)!;
-                    var jsonObject = JsonConvert.SerializeObject(filesData, Formatting.Indented);
                     res = true;
                 }
 
@@ -110,7 +109,7 @@ namespace Jalsanix_Cloud_Online_Orders_Cfg.Classes
                     return;
                 }
 
-                var installerDir = Path.GetFullPath(Path.Combine(VarGlobals.GlobalRootDocsPath, $"installer"));
+                var installerDir = Path.GetFullPath(Path.Combine(VarGlobals.GlobalRootDocsPath, "installer"));
                 Directory.CreateDirectory(installerDir);
                 fileData.FileName ??= $"{verBuildRemote}.exe";
                 var downloadedFilePath = Path.GetFullPath(Path.Combine(installerDir, fileData.FileName));
