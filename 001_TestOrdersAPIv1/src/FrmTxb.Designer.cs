@@ -95,20 +95,18 @@ public class FrmTxb : Form
         }
         [MethodImpl(MethodImplOptions.Synchronized)]
         set {
-	        EventHandler value2 = this.TxbJSON_TextChanged;
-	        TextBox TxbJSON = this._TxbJSON;
-	        if (TxbJSON != null)
+	        EventHandler textChangedHandler = this.TxbJSON_TextChanged;
+	        TextBox textBox = this._TxbJSON;
+	        if (textBox != null)
 	        {
-                TxbJSON.TextChanged -= value2;
+                textBox.TextChanged -= textChangedHandler;
 	        }
 	        this._TxbJSON = value;
-	        TxbJSON = this._TxbJSON;
-	        if (TxbJSON != null)
+	        textBox = this._TxbJSON;
+	        if (textBox != null)
 	        {
-                TxbJSON.TextChanged += value2;
+                textBox.TextChanged += textChangedHandler;
 	        }
-            
-            return;
         }
         
     }
@@ -134,8 +132,7 @@ public class FrmTxb : Form
 
     private void FrmTxb_Load(object sender, EventArgs e)
     {
-        var switchValue = intOption;
-        switch (switchValue)
+        switch (intOption)
         {
             case 0:
                 {
@@ -174,8 +171,7 @@ public class FrmTxb : Form
 
             case 5:
                 {
-                    string strJson = Newtonsoft.Json.JsonConvert.SerializeObject(new ApiKey() { dr = SubsVars.mApiKey }, Newtonsoft.Json.Formatting.Indented);
-                    this.TxbJSON.Text = strJson;
+                    this.TxbJSON.Text = Newtonsoft.Json.JsonConvert.SerializeObject(new ApiKey() { dr = SubsVars.mApiKey }, Newtonsoft.Json.Formatting.Indented);
                     this.TxbJSON.DeselectAll();
                     break;
                 }
